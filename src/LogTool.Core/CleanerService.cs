@@ -207,14 +207,13 @@ namespace LogTool
         {
             try
             {
-                // Array stride is the marshalled struct size. ToInt32 truncates pointers above 4
-                // GB, so this only holds in a 32-bit process.
+                // Array stride is the marshalled struct size.
                 int offset = System.Runtime.InteropServices.Marshal.SizeOf(typeof(CleanerSDKWrapper.LanguageData));
                 for (uint i = 0; i < size; i++)
                 {
                     CleanerSDKWrapper.LanguageData info =
                         (CleanerSDKWrapper.LanguageData)System.Runtime.InteropServices.Marshal.PtrToStructure(
-                            new IntPtr(ptr.ToInt32() + offset * i), typeof(CleanerSDKWrapper.LanguageData));
+                            new IntPtr(ptr.ToInt64() + offset * i), typeof(CleanerSDKWrapper.LanguageData));
                     // This list is never cleared, so language entries accumulate across callbacks.
                     lastLanguageInfo.Add(info);
                 }
@@ -241,7 +240,7 @@ namespace LogTool
                 {
                     CleanerSDKWrapper.HuntedFileInfo categoryInfo =
                         (CleanerSDKWrapper.HuntedFileInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(
-                            new IntPtr(ptr.ToInt32() + offset * i), typeof(CleanerSDKWrapper.HuntedFileInfo));
+                            new IntPtr(ptr.ToInt64() + offset * i), typeof(CleanerSDKWrapper.HuntedFileInfo));
                     lastHuntedFileInfo.Add(categoryInfo);
                 }
             }
@@ -264,7 +263,7 @@ namespace LogTool
                 {
                     CleanerSDKWrapper.CategoryInfo categoryInfo =
                         (CleanerSDKWrapper.CategoryInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(
-                            new IntPtr(ptr.ToInt32() + offset * i), typeof(CleanerSDKWrapper.CategoryInfo));
+                            new IntPtr(ptr.ToInt64() + offset * i), typeof(CleanerSDKWrapper.CategoryInfo));
                     lastCategoryInfo.Add(categoryInfo);
                 }
             }

@@ -44,9 +44,10 @@ namespace LogTool
 
         /// <summary>
         /// Set by the constructor. Output resolves each IAction export from it by contract name,
-        /// and that name is the output item's Type text.
+        /// and that name is the output item's Type text. It has no initializer: one would run after
+        /// ShareInstance's, whose constructor sets it, and set it back to null.
         /// </summary>
-        public static CompositionContainer Container = null;
+        public static CompositionContainer Container;
 
         /// <summary>
         /// Set once per Output run by GetOutputName. GetCurrentSavePath needs it, so it must be
@@ -825,9 +826,9 @@ namespace LogTool
                 }
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                return null;
+                return ex.ToString();
             }
 
             return null;
