@@ -29,10 +29,7 @@ namespace LogTool.Tests
 
         private string Make(string name, int size)
         {
-            var path = Path.Combine(Folders, name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, new string('x', size));
-            return path;
+            return Write(Path.Combine(Folders, name), new string('x', size));
         }
 
         private static async Task<List<CleanerSDKWrapper.HuntedFileInfo>> Trash(string id, int start, int count)

@@ -52,6 +52,9 @@ namespace LogTool.Tests
             return action.Execute(item);
         }
 
+        /// <summary>
+        /// A relative path is taken below Root; an absolute one as it is.
+        /// </summary>
         protected string Write(string relativePath, string text)
         {
             var path = Path.Combine(Root, relativePath);
