@@ -918,24 +918,29 @@ namespace LogTool
                 string helpPath = regex.Groups[3].Value;
 
                 string ret = null;
+                Microsoft.Win32.RegistryKey key = null;
                 switch (tag)
                 {
                     case "HKEY_CLASSES_ROOT":
-                        ret = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(path)?.GetValue(helpPath)?.ToString();
+                        key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(path);
                         break;
                     case "HKEY_CURRENT_USER":
-                        ret = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path)?.GetValue(helpPath)?.ToString();
+                        key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(path);
                         break;
                     case "HKEY_LOCAL_MACHINE":
-                        ret = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path)?.GetValue(helpPath)?.ToString();
+                        key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path);
                         break;
                     case "HKEY_USERS":
-                        ret = Microsoft.Win32.Registry.Users.OpenSubKey(path)?.GetValue(helpPath)?.ToString();
+                        key = Microsoft.Win32.Registry.Users.OpenSubKey(path);
                         break;
                     case "HKEY_CURRENT_CONFIG":
-                        ret = Microsoft.Win32.Registry.CurrentConfig.OpenSubKey(path)?.GetValue(helpPath)?.ToString();
+                        key = Microsoft.Win32.Registry.CurrentConfig.OpenSubKey(path);
                         break;
 
+                }
+                using (key)
+                {
+                    ret = key?.GetValue(helpPath)?.ToString();
                 }
                 return ret;
             }
