@@ -118,7 +118,7 @@ namespace LogTool
         /// signatures must match the native typedefs exactly or the stack is corrupted.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-        public delegate void PFNProgressChangeedCallback(int percent, Int64 total, string param4, int param5, String param6);
+        public delegate void PFNProgressChangeedCallback(int percent, Int64 total, string filePath, int param5, String param6);
 
         /// <summary>
         /// ptr points at size consecutive CategoryInfo structs, valid only for the duration of the
@@ -131,13 +131,13 @@ namespace LogTool
         public delegate void PFNItemDeleteProcessCallback(int percent, Int64 bytes, string category, string fileName, int scanedCount, int deletedCount);
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-        public delegate void PFNDeleteItemFinishedCallback(string param0, Int64 param1, int para3, int param4);
+        public delegate void PFNDeleteItemFinishedCallback(string categoryId, Int64 totalBytes, int fileCount, int percent);
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         public delegate void PFNItemScanFinishedCallback(string categoryId, Int64 size, int total, int percent, int type);
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-        public delegate void PFNNativeDllLogCallback(string param0);
+        public delegate void PFNNativeDllLogCallback(string log);
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
         public delegate void PFNHuntedFilesDatasCallback(int size, IntPtr ptr);     //HuntedFileInfo[]
@@ -150,7 +150,7 @@ namespace LogTool
         public delegate void PFNDatasCallback(int size, IntPtr ptr, int type); // LanguageData[]
 
         [UnmanagedFunctionPointer(CallingConvention.StdCall, CharSet = CharSet.Unicode)]
-        public delegate void PFNFileDeleteFailedCallback(string param0, string param1, int type, Int64 size, int pid);
+        public delegate void PFNFileDeleteFailedCallback(string id, string path, int type, Int64 size, int pid);
 
 
         /// <summary>
