@@ -25,7 +25,7 @@ namespace LogTool
         /// Delegates are held in static fields so the GC never collects them while native code
         /// still holds their function pointers.
         /// </summary>
-        private static CleanerSDKWrapper.PFNSubCategoryDatasCallback _scanCategoryCallBack = new CleanerSDKWrapper.PFNSubCategoryDatasCallback(PFNSubCategoryDatas);
+        private static CleanerSDKWrapper.PFNSubCategoryDatasCallback _scanCategoryCallBack = new CleanerSDKWrapper.PFNSubCategoryDatasCallback(SubCategoryDatasCallback);
 
         private static CleanerSDKWrapper.PFNProgressChangeedCallback _progressChangedCallBack = new CleanerSDKWrapper.PFNProgressChangeedCallback(ProgressChangeed);
         private static CleanerSDKWrapper.PFNItemScanFinishedCallback _itemScanFinishedCallBack = new CleanerSDKWrapper.PFNItemScanFinishedCallback(_ItemScanFinished);
@@ -158,7 +158,7 @@ namespace LogTool
         public static async Task<List<CleanerSDKWrapper.CategoryInfo>> GetCategoryAsync(string id)
         {
             lastCategoryInfo.Clear();
-            // Filled synchronously by PFNSubCategoryDatas during GetSubCategory; id must not be
+            // Filled synchronously by SubCategoryDatasCallback during GetSubCategory; id must not be
             // null.
             await Task.Run(() => CleanerSDKWrapper.GetSubCategory(id.ToString()));
             return lastCategoryInfo;
@@ -238,10 +238,10 @@ namespace LogTool
                 int offset = System.Runtime.InteropServices.Marshal.SizeOf(typeof(CleanerSDKWrapper.HuntedFileInfo));
                 for (uint i = 0; i < size; i++)
                 {
-                    CleanerSDKWrapper.HuntedFileInfo categoryInfo =
+                    CleanerSDKWrapper.HuntedFileInfo fileInfo =
                         (CleanerSDKWrapper.HuntedFileInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(
                             new IntPtr(ptr.ToInt64() + offset * i), typeof(CleanerSDKWrapper.HuntedFileInfo));
-                    lastHuntedFileInfo.Add(categoryInfo);
+                    lastHuntedFileInfo.Add(fileInfo);
                 }
             }
             catch (Exception)
@@ -250,7 +250,7 @@ namespace LogTool
             }
         }
 
-        private static void PFNSubCategoryDatas(Int32 size, IntPtr ptr)
+        private static void SubCategoryDatasCallback(Int32 size, IntPtr ptr)
         {
             if (size == 0)
             {
