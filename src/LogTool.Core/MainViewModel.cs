@@ -437,7 +437,7 @@ namespace LogTool
                     // a null action records an empty result rather than failing.
                     var action = Container?.GetExportedValue<IAction>(type);
                     action?.UpdateMessage(UpdateMessage);
-                    var result = action?.Execute(item); ;
+                    var result = action?.Execute(item);
                     // The result is kept on the item, so GetOutputName can put it into the file
                     // name and the saved output config keeps it.
                     item.Result = result;
@@ -735,10 +735,10 @@ namespace LogTool
 
             }
 
-            var stoServiceName = CommonConfig.StopServiceNames;
-            if (!string.IsNullOrEmpty(stoServiceName))
+            var stopServiceName = CommonConfig.StopServiceNames;
+            if (!string.IsNullOrEmpty(stopServiceName))
             {
-                var names = stoServiceName.Split(',');
+                var names = stopServiceName.Split(',');
                 if (names != null && names.Length > 0)
                 {
                     foreach (var item in names)
@@ -908,18 +908,18 @@ namespace LogTool
             try
             {
                 string pattern = "(.*):(.*)<(.*)>";
-                var regex = Regex.Match(path, pattern);
-                if (regex.Groups.Count < 4)
+                var match = Regex.Match(path, pattern);
+                if (match.Groups.Count < 4)
                 {
                     return null;
                 }
-                string tag = regex.Groups[1].Value;
-                path = regex.Groups[2].Value;
-                string helpPath = regex.Groups[3].Value;
+                string hive = match.Groups[1].Value;
+                path = match.Groups[2].Value;
+                string valueName = match.Groups[3].Value;
 
                 string ret = null;
                 Microsoft.Win32.RegistryKey key = null;
-                switch (tag)
+                switch (hive)
                 {
                     case "HKEY_CLASSES_ROOT":
                         key = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(path);
@@ -940,7 +940,7 @@ namespace LogTool
                 }
                 using (key)
                 {
-                    ret = key?.GetValue(helpPath)?.ToString();
+                    ret = key?.GetValue(valueName)?.ToString();
                 }
                 return ret;
             }
