@@ -22,9 +22,7 @@ namespace LogTool
             {
                 return default(T);
             }
-            T config = JsonConvert.DeserializeObject<T>(File.ReadAllText(inputSavePath));
-
-            return config;
+            return JsonConvert.DeserializeObject<T>(File.ReadAllText(inputSavePath));
         }
     }
 }

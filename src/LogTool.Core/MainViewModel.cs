@@ -229,8 +229,7 @@ namespace LogTool
                 ObservableCollection<object> temp = new ObservableCollection<object>();
                 foreach (var item in InputConfig.Inputs)
                 {
-                    var obj = GetInputObj(item);
-                    temp.Add(obj);
+                    temp.Add(GetInputObj(item));
                 }
                 // Replaces the untyped list with typed objects. An item whose Type has no case
                 // becomes null in the list.
@@ -257,8 +256,7 @@ namespace LogTool
                 ObservableCollection<object> temp = new ObservableCollection<object>();
                 foreach (var item in OutputConfig.Outputs)
                 {
-                    var obj = GetOutputObj(item);
-                    temp.Add(obj);
+                    temp.Add(GetOutputObj(item));
 
                 }
                 OutputConfig.Outputs = temp;
@@ -284,24 +282,20 @@ namespace LogTool
                 case InputType.TextBox:
                     {
 
-                        var obj = JsonConvert.DeserializeObject<InputItem>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<InputItem>(str);
                     }
                 case InputType.CheckBox:
                     {
-                        var obj = JsonConvert.DeserializeObject<CheckBoxEx>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<CheckBoxEx>(str);
                     }
 
                 case InputType.Description:
                     {
-                        var obj = JsonConvert.DeserializeObject<InputItem>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<InputItem>(str);
                     }
                 case InputType.ReadOnly:
                     {
-                        var obj = JsonConvert.DeserializeObject<ReadOnlyEx>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<ReadOnlyEx>(str);
                     }
                 default:
                     return null;
@@ -321,8 +315,7 @@ namespace LogTool
                 case OutputType.GetSystemLog:
                     {
 
-                        var obj = JsonConvert.DeserializeObject<SystemLogEx>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<SystemLogEx>(str);
                     }
                 case OutputType.GetSystemEnvironment:
                 case OutputType.GetSimpleSystemEnvironment:
@@ -330,19 +323,16 @@ namespace LogTool
                 case OutputType.GetCleanerScanData:
                 case OutputType.GetHardwareInfo:
                     {
-                        var obj = JsonConvert.DeserializeObject<OutputItem>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<OutputItem>(str);
                     }
                 case OutputType.GetVersion:
                     {
-                        var obj = JsonConvert.DeserializeObject<TargetFileEx>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<TargetFileEx>(str);
                     }
                 case OutputType.CopyFile:
                 case OutputType.CopyFolder:
                     {
-                        var obj = JsonConvert.DeserializeObject<CopyLogEx>(str);
-                        return obj;
+                        return JsonConvert.DeserializeObject<CopyLogEx>(str);
                     }
 
 
